@@ -48,6 +48,10 @@ public class IpopManager : MonoBehaviour
 		IpopAPI.ABTestService.GetTestVariation(ProjectNameAndroid).
         Then(variation => OnVariationLoaded(variation),
              error => OnVariationError(error));
+
+        TextAsset lConfig = Resources.Load("IpopConfig") as TextAsset;
+        if (lConfig != null) OnConfigLoaded(JSON.Parse(lConfig.text));
+        else OnConfigError("no IpopConfig resource");
     }
 
     public void OnConfigLoaded(JSONNode aConfig)

@@ -108,8 +108,8 @@ public class PayGatePopup : MovieClip
     }
 
     /// <summary>
-    /// Video event handlers are registered here and only taken off in UnregisterVideoEvent, so
-    /// every call adds another set of subscriptions.
+    /// Video event handlers are registered here and taken off when the popup closes, so a closed
+    /// popup no longer hears the results of a later popup's video.
     /// </summary>
     public void Init()
     {
@@ -375,6 +375,7 @@ public class PayGatePopup : MovieClip
     private void Close(string aCloseResult, string aErrorMessage = "")
     {
         FlurryAnalyticsManager.Instance().LogEvent("PayGateClose", "result", aCloseResult);
+        UnregisterVideoEvent();
 
         // The Flurry close event is logged even when no callback is set.
         if (mCallback != null)
