@@ -65,8 +65,8 @@ public static class MovieClipUtils
     }
 
     /// <summary>
-    /// Stops the clip, takes it off the display list and drops its listeners and those of its
-    /// children.
+    /// Stops the clip, takes it off the display list and drops its own listeners; those of its
+    /// children stay, for a screen that shows the clip again.
     /// </summary>
     public static void Kill(MovieClip aClip)
     {
@@ -76,17 +76,7 @@ public static class MovieClipUtils
         }
         aClip.stopAll();
         Detatch(aClip);
-        RemoveListeners(aClip);
-    }
-
-    private static void RemoveListeners(DisplayObject aObject)
-    {
-        aObject.removeAllEventListeners();
-        DisplayObjectContainer lContainer = aObject as DisplayObjectContainer;
-        for (int i = 0; lContainer != null && i < lContainer.numChildren; i++)
-        {
-            RemoveListeners(lContainer.getChildAt(i));
-        }
+        aClip.removeAllEventListeners();
     }
 
     public static void Detatch(DisplayObject aClip)
