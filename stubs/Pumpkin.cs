@@ -204,7 +204,6 @@ namespace pumpkin.display
             mScripts[frame] = script;
         }
 
-        public void play() => mPlaying = true;
         public void stop() => mPlaying = false;
 
         public void gotoAndPlay(int frame)

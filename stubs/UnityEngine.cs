@@ -584,12 +584,6 @@ namespace UnityEngine
             get { return gameObject.transform; }
         }
 
-        public string tag
-        {
-            get { return gameObject.tag; }
-            set { gameObject.tag = value; }
-        }
-
         public AudioSource audio
         {
             get { return gameObject.audio; }
@@ -600,24 +594,9 @@ namespace UnityEngine
             get { return gameObject.camera; }
         }
 
-        public Animation animation
-        {
-            get { return gameObject.animation; }
-        }
-
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public bool CompareTag(string aTag)
-        {
-            return gameObject.CompareTag(aTag);
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            gameObject.SendMessage(methodName, value);
         }
 
         /// <summary>What the engine does for its own components when their object first wakes.</summary>
@@ -700,16 +679,6 @@ namespace UnityEngine
             set { localRotation = value; }
         }
 
-        public int childCount
-        {
-            get { return mChildren.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return mChildren[index];
-        }
-
         public Transform FindChild(string name)
         {
             return mChildren.FirstOrDefault(c => c.name == name);
@@ -751,7 +720,6 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake;
         private bool mMute;
-        private bool mPlaying;
 
         public bool mute
         {
@@ -763,11 +731,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isPlaying
-        {
-            get { return mPlaying; }
-        }
-
         string Label
         {
             get { return clip != null ? clip.name : name.Replace("(Clone)", ""); }
@@ -775,13 +738,11 @@ namespace UnityEngine
 
         public void Play()
         {
-            mPlaying = true;
             Engine.Print("[sound] " + Label);
         }
 
         public void Stop()
         {
-            mPlaying = false;
         }
 
         internal override void EngineAwake()
@@ -919,12 +880,6 @@ namespace UnityEngine
         }
 
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##})", x, y);
     }
 
     public struct Vector3
@@ -955,7 +910,6 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", x, y, z);
     }
 
@@ -1005,18 +959,15 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         internal static void Reset()
         {
             time = deltaTime = 0f;
             timeScale = 1f;
-            frameCount = 0;
         }
 
         internal static void Advance()
         {
-            frameCount++;
             deltaTime = Engine.FrameTime * timeScale;
             time += deltaTime;
         }
@@ -1025,23 +976,19 @@ namespace UnityEngine
     public static class Input
     {
         public static Vector3 mousePosition { get; private set; }
-        private static bool mButton, mDown, mUp;
+        private static bool mDown, mUp;
 
         internal static void Reset()
         {
             mousePosition = Vector3.zero;
-            mButton = mDown = mUp = false;
+            mDown = mUp = false;
         }
 
         internal static void Set(string action, float x, float y)
         {
             mousePosition = new Vector3(x, y, 0f);
-            if (action == "down") mButton = mDown = true;
-            else if (action == "up")
-            {
-                mButton = false;
-                mUp = true;
-            }
+            if (action == "down") mDown = true;
+            else if (action == "up") mUp = true;
         }
 
         internal static void EndFrame()
@@ -1049,7 +996,6 @@ namespace UnityEngine
             mDown = mUp = false;
         }
 
-        public static bool GetMouseButton(int button) => button == 0 && mButton;
         public static bool GetMouseButtonDown(int button) => button == 0 && mDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && mUp;
     }
@@ -1129,8 +1075,7 @@ namespace UnityEngine
                 string[] parts = line.Split('\t');
                 if (parts.Length != 3) continue;
                 string value = Uri.UnescapeDataString(parts[2]);
-                mValues[Uri.UnescapeDataString(parts[0])] = parts[1] == "int" ? int.Parse(value, CultureInfo.InvariantCulture)
-                    : parts[1] == "float" ? float.Parse(value, CultureInfo.InvariantCulture) : (object)value;
+                mValues[Uri.UnescapeDataString(parts[0])] = parts[1] == "int" ? int.Parse(value, CultureInfo.InvariantCulture) : (object)value;
             }
         }
 
@@ -1138,7 +1083,7 @@ namespace UnityEngine
         {
             if (mFile == null) return;
             File.WriteAllLines(mFile, mValues.OrderBy(p => p.Key, StringComparer.Ordinal).Select(p =>
-                Uri.EscapeDataString(p.Key) + "\t" + (p.Value is int ? "int" : p.Value is float ? "float" : "string") + "\t"
+                Uri.EscapeDataString(p.Key) + "\t" + (p.Value is int ? "int" : "string") + "\t"
                 + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
         }
 
@@ -1148,19 +1093,12 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => mValues.ContainsKey(key);
-        public static void DeleteAll() => mValues.Clear();
         public static void SetInt(string key, int value) => mValues[key] = value;
-        public static void SetFloat(string key, float value) => mValues[key] = value;
         public static void SetString(string key, string value) => mValues[key] = value;
 
         public static int GetInt(string key, int defaultValue = 0)
         {
             return mValues.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return mValues.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")

@@ -19,9 +19,10 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
+            line = line.Split('#')[0].Trim();
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0 || words[0].StartsWith("#")) continue;
-            Console.WriteLine("> " + line.Trim());
+            if (words.Length == 0) continue;
+            Console.WriteLine("> " + line);
             try
             {
                 Run(words);
