@@ -99,6 +99,18 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void ANarrowScreenPlaysTheLowResolutionIntroAndFreesItsTextures()
+    {
+        Screen.width = 1024;
+        Boot();
+        Frames(25);
+        Assert.Contains(TextureManager.instance.materials.Keys, k => k.StartsWith("swf/Yuki_UI_Intro.swf.low/"));
+        Click("SkipBtn");
+        Frames(6);
+        Assert.DoesNotContain(TextureManager.instance.materials.Keys, k => k.StartsWith("swf/Yuki_UI_Intro.swf.low/"));
+    }
+
+    [Fact]
     public void CreditsRollToTheirEndAndCloseAndAClickClosesThemEarlier()
     {
         BootLater();
