@@ -211,7 +211,7 @@ namespace UnityEngine
                 if (child.gameObject.activeSelf) Sleep(child.gameObject);
         }
 
-        static readonly Dictionary<(Type, string), MethodInfo> mMethods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> mMethods = new Dictionary<(Type, string, int), MethodInfo>();
 
         internal static MethodInfo FindMethod(Type type, string name, int parameters)
         {
@@ -227,8 +227,8 @@ namespace UnityEngine
         internal static void Call(Component c, string name, params object[] args)
         {
             if (!(c is MonoBehaviour)) return;
-            if (!mMethods.TryGetValue((c.GetType(), name + args.Length), out MethodInfo m))
-                mMethods[(c.GetType(), name + args.Length)] = m = FindMethod(c.GetType(), name, args.Length);
+            if (!mMethods.TryGetValue((c.GetType(), name, args.Length), out MethodInfo m))
+                mMethods[(c.GetType(), name, args.Length)] = m = FindMethod(c.GetType(), name, args.Length);
             if (m != null) Invoke(m, m.IsStatic ? null : c, args);
         }
 
