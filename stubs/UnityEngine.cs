@@ -50,7 +50,7 @@ namespace UnityEngine
             Input.Reset();
             Screen.width = 1280;
             Screen.height = 768;
-            Application.systemLanguage = SystemLanguage.English;
+            Application.systemLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "fr" ? SystemLanguage.French : SystemLanguage.English;
             Application.loadedLevelName = string.Empty;
             PlayerPrefs.Open(prefsFile);
             Resources.Reset();

@@ -92,8 +92,8 @@ public static class Program
     /// <summary>
     /// The gameplay's and the host's calls: MEMBER is a method, field or property of a script on the
     /// active scene object OBJECT, or a static one of the game's class OBJECT, reached through a
-    /// dotted path. A method with one argument or none on a scene object goes through SendMessage; a
-    /// field or property is set to ARG, or printed when there is no ARG.
+    /// dotted path. A method with one argument or none on a scene object goes through SendMessage, any
+    /// other only when public; a public field or property is set to ARG; any is printed without ARG.
     /// </summary>
     static void Send(string target, string memberPath, string[] args)
     {
@@ -123,17 +123,20 @@ public static class Program
         {
             object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
             if (go != null && path.Length == 1 && values.Length <= 1) go.SendMessage(last, values.FirstOrDefault());
-            else Engine.Invoke(method, method.IsStatic ? null : owner, values);
+            else if (method.IsPublic) Engine.Invoke(method, method.IsStatic ? null : owner, values);
+            else throw new MethodAccessException(last + " is not public");
         }
         else if (type.GetField(last, all) is FieldInfo field)
         {
             if (args.Length == 0) Console.WriteLine(memberPath + " = " + field.GetValue(owner));
-            else field.SetValue(owner, Parse(args[0], field.FieldType));
+            else if (field.IsPublic) field.SetValue(owner, Parse(args[0], field.FieldType));
+            else throw new FieldAccessException(last + " is not public");
         }
         else if (type.GetProperty(last, all) is PropertyInfo property)
         {
             if (args.Length == 0) Console.WriteLine(memberPath + " = " + property.GetValue(owner));
-            else property.SetValue(owner, Parse(args[0], property.PropertyType));
+            else if (property.SetMethod != null && property.SetMethod.IsPublic) property.SetValue(owner, Parse(args[0], property.PropertyType));
+            else throw new MemberAccessException(last + " has no public setter");
         }
         else throw new MissingMemberException(type.Name + " has no " + last);
     }
