@@ -291,9 +291,8 @@ public class SwfLevelCompleted
 		{
 			clip.gotoAndPlay("Selected");
 		}
-		// On level 1 there is never an interstitial ad, and Retry also goes through
-		// CompleteNavigation. That method has no Retry branch, so only the button animation plays.
-		if (Game.currentLevel==1)
+		// On level 1 there is never an interstitial ad: the other buttons navigate at once.
+		if (Game.currentLevel==1 && clip!=_Btn_Retry)
 		{
 			LastButtonClicked=clip.name;
 			CompleteNavigation();
@@ -503,6 +502,7 @@ public class SwfLevelCompleted
 			}
 			else
 			{
+				Game.currentLevelType=Game.LevelType.Standard;
 				if (Game.currentLevel<=0)
 				{
 					SwfCameraManager.LevelSelector.JumpToTiles=false;

@@ -267,6 +267,7 @@ public class SwfLevelSelector
         }
         IsIncreasePaygateCount = false;
         SwfCameraManager.InGame.UpdateVisibility(false);
+        SwfCameraManager.LevelCompleted.UpdateVisibility(false);
         UpdateVisibility(true);
 
         mPayGateCount++;

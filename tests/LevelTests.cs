@@ -75,6 +75,17 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void RetryOnLevelOneRestartsIt()
+    {
+        StartLevel(1);
+        CompleteLevel();
+        Click("LevelCompleted/Buttons/Retry");
+        Frames(2);
+        Assert.False(SwfCameraManager.LevelCompleted.IsActive);
+        Assert.False(Game.gameIsPaused);
+    }
+
+    [Fact]
     public void EachEighteenthCoinIsAMilestoneReportedOnce()
     {
         PlayerPrefs.SetInt("CoinTracker", 1);
@@ -177,6 +188,7 @@ public class LevelTests : GameTest
     }
 
     [Theory]
+    [InlineData(1, Game.LevelType.Intro, "LevelsForest", 2)]
     [InlineData(3, Game.LevelType.Bonus, "LevelsForest", 13)]
     [InlineData(15, Game.LevelType.Bonus, "LevelSelector", 61)]
     [InlineData(8, Game.LevelType.Standard, "LevelSelector", 9)]
@@ -190,6 +202,7 @@ public class LevelTests : GameTest
         Frames(5);
         Assert.Equal(scene, Application.loadedLevelName);
         Assert.Equal(next, Game.currentLevel);
+        Assert.Equal(Game.LevelType.Standard, Game.currentLevelType);
         Assert.Null(Stage.Find("PayGatePopup"));
     }
 

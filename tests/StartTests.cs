@@ -75,6 +75,7 @@ public class StartTests : GameTest
         Frames(115);
         Assert.True(Printed("[sound] Outro_Audio"));
         Assert.True(SwfCameraManager.MainScreen.IsInCredits);
+        Assert.False(SwfCameraManager.LevelCompleted.IsActive);
         Assert.Equal(Stage.getChildIndex(SwfCameraManager.MainScreen.ClipCredits) - 1, Stage.getChildIndex(Stage.Find("Outro")));
         Click("Credits/Roll");
         Frames(1);
