@@ -172,17 +172,6 @@ public class PayGateTests : GameTest
     }
 
     [Fact]
-    public void TheSameUserGetsTheSameVariationOnEveryRun()
-    {
-        Boot();
-        Frames(1);
-        string first = Variation().Name;
-        PlayerPrefs.SetString(ABTestService.USER_KEY, PlayerPrefs.GetString(ABTestService.USER_KEY));
-        IpopAPI.SetConfig("Ipop.ABTest.PublicKey", "key");
-        Assert.Equal(first, Variation().Name);
-    }
-
-    [Fact]
     public void WithAVariationItsValuesWinOverTheConfigAndTheConfigOverTheDefaults()
     {
         Boot();

@@ -20,15 +20,7 @@ public class StartTests : GameTest
         Assert.Equal(1, Game.currentLevel);
         Assert.Equal(Game.LevelType.Intro, Game.currentLevelType);
         Assert.True(Printed("[analytics] screen Intro_Skip"));
-    }
-
-    [Fact]
-    public void IntroEndAfterASkipLoadsTheLevelOnce()
-    {
-        Boot();
-        Frames(25);
-        Click("SkipBtn");
-        Frames(100);
+        Frames(95);
         Assert.Equal(1, Count("[scene] LevelsForest"));
     }
 
