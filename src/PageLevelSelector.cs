@@ -50,14 +50,14 @@ public class PageLevelSelector : MonoBehaviour
         Page3_Obj.SetActive(false);
 
         mCurrentPage = 0;
-        // Levels above 0 use 12 per page (for example level 13 gives 13/12 = 1, page 2). Levels
-        // below 0 use 3 per page (for example -4 gives -4/3 truncated to -1, page 2). Level 0 or
+        // Levels above 0 use 12 per page (for example level 13 gives 12/12 = 1, page 2). Levels
+        // below 0 use 3 per page (for example -4 gives -3/3 = -1, page 2). Level 0 or
         // the -1000 sentinel leave page 0 with no page shown until Update runs.
         if (Game.currentLevel > -1000)
         {
             if (Game.currentLevel > 0)
             {
-                int page_no = (int)(Game.currentLevel / 12f);
+                int page_no = (int)((Game.currentLevel - 1) / 12f);
                 if (page_no == 0) { mCurrentPage = 0; Page1_Obj.SetActive(true); }
                 if (page_no == 1) { mCurrentPage = 1; Page2_Obj.SetActive(true); }
                 if (page_no == 2) { mCurrentPage = 2; Page3_Obj.SetActive(true); }
@@ -65,7 +65,7 @@ public class PageLevelSelector : MonoBehaviour
 
             if (Game.currentLevel < 0)
             {
-                int page_no = (int)(Game.currentLevel / 3f);
+                int page_no = (int)((Game.currentLevel + 1) / 3f);
                 if (page_no == 0) { mCurrentPage = 0; Page1_Obj.SetActive(true); }
                 if (page_no == -1) { mCurrentPage = 1; Page2_Obj.SetActive(true); }
                 if (page_no == -2) { mCurrentPage = 2; Page3_Obj.SetActive(true); }
@@ -109,10 +109,12 @@ public class PageLevelSelector : MonoBehaviour
         
         if (mMouseIsDown) 
         {
-            mPosDiff = Input.mousePosition.x - mScreenTouchPos.x;
+            float drag = Input.mousePosition.x - mScreenTouchPos.x;
+            // A tap leaves mPosDiff as it was, so a slide under way goes on.
+            if (Mathf.Abs(drag) > 1f) mPosDiff = drag;
             // A drag of more than a fifth of the scaled screen width changes the page once;
             // clearing mMouseIsDown makes a long drag move just one page.
-            if (-mPosDiff > MovieClipUtils.ScreenWidthScaled / 5f)
+            if (-drag > MovieClipUtils.ScreenWidthScaled / 5f)
             {
                 mCurrentPage++;
                 if (mCurrentPage>2)
@@ -121,7 +123,7 @@ public class PageLevelSelector : MonoBehaviour
                 }
                 mMouseIsDown = false;
             }
-            else if (mPosDiff > MovieClipUtils.ScreenWidthScaled / 5f)
+            else if (drag > MovieClipUtils.ScreenWidthScaled / 5f)
             {
                 mCurrentPage--;
                 if (mCurrentPage<0)

@@ -121,8 +121,8 @@ public class PlayerSPFXManager : MonoBehaviour
             SPFX.SetActive(true);
             SPFX.transform.rotation = Quaternion.Euler(0, 180, angle);
             SPFX.transform.position = new Vector3(enemy_position.x - 0.3f, enemy_position.y + 0.9f, enemy_position.z);
+            spfx_list.Add(SPFX);
         }
-        spfx_list.Add(SPFX);
     }
 
 

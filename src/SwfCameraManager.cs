@@ -98,7 +98,7 @@ public class SwfCameraManager : MonoBehaviour
 			}
 			if (ClipSnapView == null) {
 				ClipSnapView = new MovieClip(MovieClipUtils.GetResolutionPath("Yuki_UI_SnapView.swf", "icone"));
-				ClipLoading.stopAll();
+				ClipSnapView.stopAll();
 				mStage.addChild(ClipSnapView);
 			}
 		} else {

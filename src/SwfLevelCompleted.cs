@@ -365,6 +365,7 @@ public class SwfLevelCompleted
     private void OnInterstitialResponseReceived(bool aIsAdsAvailable) {
         if (!aIsAdsAvailable) {
             Debug.Log("SwfLevelCompleted :: OnInterstitialResponseReceived > No Interstitial Ads Available");
+			UnregisterFyberEvent();
 			CompleteNavigation();
         }
     }

@@ -21,6 +21,11 @@ public class MenuTests : GameTest
         Assert.True(pages.Page2_Obj.activeSelf);
         Assert.False(pages.Page1_Obj.activeSelf);
         Assert.Same(pages.dotNavigationOn, pages.Page2_Icon.texture);
+        Frames(4);
+        Engine.Mouse("down", 600, 400);
+        Engine.Mouse("up", 600, 400);
+        Frames(60);
+        Assert.Equal(-1f, pages.transform.FindChild("Missions").localPosition.x, 1);
         Engine.Mouse("down", 900, 400);
         Engine.Mouse("move", 600, 400);
         Assert.Equal(2, pages.mCurrentPage);
