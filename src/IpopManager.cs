@@ -106,7 +106,7 @@ public class IpopManager : MonoBehaviour
     {
         if (string.IsNullOrEmpty(mConfig["PayGateDisplayCounter"].Value))
         {
-            PlayerPrefs.SetInt("PayGateDisplayCounter", 3);
+            PlayerPrefs.SetInt("PayGateDisplayCounter", PayGatePopup.DEFAULT_PAYGATE_COUNT);
         }
         else
         {
@@ -155,8 +155,8 @@ public class IpopManager : MonoBehaviour
 
     private void SetPaygateInterval()
     {
-        int lPayGateBegin = GetConfig("PayGateBegin", PlayerPrefs.GetInt("PayGateBegin", 12));
-        int lPayGateInterval = GetConfig("PayGateInterval", PlayerPrefs.GetInt("PayGateInterval", 4));
+        int lPayGateBegin = GetConfig("PayGateBegin", PlayerPrefs.GetInt("PayGateBegin", PayGatePopup.DEFAULT_BEGIN));
+        int lPayGateInterval = GetConfig("PayGateInterval", PlayerPrefs.GetInt("PayGateInterval", PayGatePopup.DEFAULT_INTERVAL));
         PlayerPrefs.SetInt("PayGateBegin", lPayGateBegin);
         PlayerPrefs.SetInt("PayGateInterval", lPayGateInterval);
     }

@@ -215,9 +215,7 @@ public class LevelStarter : MonoBehaviour
             SwfCameraManager.InGame.StartTimer();
         }
 
-        int temp = PlayerPrefs.GetInt(level + "TT", 0);
-        temp++;
-        PlayerPrefs.SetInt(level + "TT", temp);
+        PlayerPrefs.SetInt(level + "TT", PlayerPrefs.GetInt(level + "TT", 0) + 1);
         PlayerPrefs.Save();
 
       

@@ -10,8 +10,8 @@ using System.Collections.Generic;
 /// </summary>
 public static class MovieClipUtils
 {
-    private const float REFERENCE_HEIGHT = 768f;
-    private const int LOW_RESOLUTION_WIDTH = 1200;
+    public const float REFERENCE_HEIGHT = 768f;
+    public const int LOW_RESOLUTION_WIDTH = 1200;
     private const string LOW_RESOLUTION = ".low";
 
     // The material keys that FreeTexture took away, by the name they were freed under.

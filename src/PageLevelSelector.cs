@@ -57,7 +57,7 @@ public class PageLevelSelector : MonoBehaviour
         {
             if (Game.currentLevel > 0)
             {
-                int page_no = (int)((Game.currentLevel - 1) / 12f);
+                int page_no = (Game.currentLevel - 1) / SwfLevelSelector.LEVELS_PER_PAGE;
                 if (page_no == 0) { mCurrentPage = 0; Page1_Obj.SetActive(true); }
                 if (page_no == 1) { mCurrentPage = 1; Page2_Obj.SetActive(true); }
                 if (page_no == 2) { mCurrentPage = 2; Page3_Obj.SetActive(true); }
@@ -65,7 +65,7 @@ public class PageLevelSelector : MonoBehaviour
 
             if (Game.currentLevel < 0)
             {
-                int page_no = (int)((Game.currentLevel + 1) / 3f);
+                int page_no = (Game.currentLevel + 1) / SwfLevelSelector.BONUS_PER_PAGE;
                 if (page_no == 0) { mCurrentPage = 0; Page1_Obj.SetActive(true); }
                 if (page_no == -1) { mCurrentPage = 1; Page2_Obj.SetActive(true); }
                 if (page_no == -2) { mCurrentPage = 2; Page3_Obj.SetActive(true); }
@@ -139,7 +139,7 @@ public class PageLevelSelector : MonoBehaviour
             Vector3 v = transform.FindChild("Missions").localPosition;
             // Exponential ease: each frame x moves 10% toward -mCurrentPage (page 2 targets -2).
             // For example, from 0 toward -1: -0.1, -0.19, -0.271 and so on.
-            v.x = -mCurrentPage * 1f * .1f + 0.9f * v.x;
+            v.x = -mCurrentPage * .1f + 0.9f * v.x;
 
             transform.FindChild("Missions").localPosition = v;
 

@@ -39,7 +39,7 @@ public class PlayerSPFXManager : MonoBehaviour
         for (int i = spfx_list.Count - 1; i >= 0; i--)
         {
             if (!spfx_list[i]) continue;
-            Destroy(spfx_list[i].gameObject);
+            Destroy(spfx_list[i]);
         }
         for (int i = particles_list.Count - 1; i >= 0; i--)
         {
@@ -55,7 +55,7 @@ public class PlayerSPFXManager : MonoBehaviour
             if(spfx_list[i].animation!=null)
             if (!spfx_list[i].animation.isPlaying)
             {
-                Destroy(spfx_list[i].gameObject);
+                Destroy(spfx_list[i]);
                 spfx_list.RemoveAt(i);
             }
         }
@@ -132,7 +132,7 @@ public class PlayerSPFXManager : MonoBehaviour
         float scale = 0.8f/(iteration+1);
         SPFX = Instantiate(Resources.Load("SmokeTrailP", typeof(GameObject))) as GameObject;
         spfx_list.Add(SPFX);
-        SPFX.transform.position = new Vector3(_ninjaPivot.position.x, _ninjaPivot.position.y, _ninjaPivot.position.z) ;
+        SPFX.transform.position = _ninjaPivot.position;
         SPFX.transform.localScale = new Vector3(scale, scale, scale);
     }
 
@@ -177,7 +177,7 @@ public class PlayerSPFXManager : MonoBehaviour
         {
             Feuille = Instantiate(Resources.Load("Feuille", typeof(ParticleEmitter))) as ParticleEmitter;
          
-            Feuille.transform.position = new Vector3(position.x, position.y, position.z);
+            Feuille.transform.position = position;
         }
     }
 	public void HitEffect(){

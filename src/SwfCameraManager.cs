@@ -79,9 +79,9 @@ public class SwfCameraManager : MonoBehaviour
 	public void AskForReview()
 	{
 		if (Application.systemLanguage == SystemLanguage.French)
-			EtceteraAndroid.askForReview(2, (int)24, (int)24, "Notez cette app", "Voulez-vous prendre une minute pour noter cette app?", false);
+			EtceteraAndroid.askForReview(2, 24, 24, "Notez cette app", "Voulez-vous prendre une minute pour noter cette app?", false);
 		else 
-			EtceteraAndroid.askForReview(2, (int)24, (int)24, "Rate this app", "Rate our game or get Nun-jutsued!", false);
+			EtceteraAndroid.askForReview(2, 24, 24, "Rate this app", "Rate our game or get Nun-jutsued!", false);
 	}
 
 	private void OnApplicationPause(bool paused) {
@@ -103,9 +103,9 @@ public class SwfCameraManager : MonoBehaviour
 			}
 		} else {
 			MovieClipUtils.Kill(ClipSnapView);
-			pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_SnapView.swf");
-			if (UnityEngine.Screen.width < 1200) {
-				pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_SnapView.swf.low");
+			MovieClipPlayer.unloadSwf("swf/Yuki_UI_SnapView.swf");
+			if (Screen.width < MovieClipUtils.LOW_RESOLUTION_WIDTH) {
+				MovieClipPlayer.unloadSwf("swf/Yuki_UI_SnapView.swf.low");
 			}
 			ClipSnapView = null;
 		}
@@ -115,13 +115,13 @@ public class SwfCameraManager : MonoBehaviour
 
 	void Awake() {
 		Application.targetFrameRate = 30;		
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
 		MCOverlayCam = camera.GetComponent<MovieClipOverlayCameraBehaviour>();
 		
 		// Scale is based on height against a 768-pixel reference. For example, a 1080-pixel-high
 		// screen gives a ratio of 1.40625 on both axes.
-		float ratio = Screen.height/ 768f;
+		float ratio = Screen.height/ MovieClipUtils.REFERENCE_HEIGHT;
 		
 		camera.GetComponent<MovieClipOverlayCameraBehaviour>().stageScale = new Vector2(
 			ratio,
@@ -701,11 +701,11 @@ public class SwfCameraManager : MonoBehaviour
 					Destroy(TextureManager.instance.materials[key]);
 				}
 				
-				pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_Outro.swf");
+				MovieClipPlayer.unloadSwf("swf/Yuki_UI_Outro.swf");
 				// On screens narrower than 1200 pixels, the ".low" variant of the SWF is also
 				// unloaded.
-				if (UnityEngine.Screen.width < 1200) {
-					pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_Outro.swf.low");
+				if (Screen.width < MovieClipUtils.LOW_RESOLUTION_WIDTH) {
+					MovieClipPlayer.unloadSwf("swf/Yuki_UI_Outro.swf.low");
 				}
 				
 				Resources.UnloadUnusedAssets();
@@ -747,9 +747,9 @@ public class SwfCameraManager : MonoBehaviour
 					Destroy(TextureManager.instance.materials[key]);
 				}
 				
-				pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_Intro.swf");
-				if (UnityEngine.Screen.width < 1200) {
-					pumpkin.swf.MovieClipPlayer.unloadSwf("swf/Yuki_UI_Intro.swf.low");
+				MovieClipPlayer.unloadSwf("swf/Yuki_UI_Intro.swf");
+				if (Screen.width < MovieClipUtils.LOW_RESOLUTION_WIDTH) {
+					MovieClipPlayer.unloadSwf("swf/Yuki_UI_Intro.swf.low");
 				}
 				
 				Resources.UnloadUnusedAssets();

@@ -3,7 +3,6 @@ using pumpkin.display;
 using pumpkin.swf;
 using pumpkin.text;
 using pumpkin.events;
-using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 public class SwfLevelCompleted  
@@ -63,7 +62,7 @@ public class SwfLevelCompleted
 	{
 		ClipLevelCompleted= new MovieClip("swf/Yuki_UI_LevelCompleted.swf:LevelCompleted");
 		ClipLevelCompleted.stopAll();
-		MovieClipUtils.SetPosition(ClipLevelCompleted,UnityEngine.SpriteAlignment.Center);
+		MovieClipUtils.SetPosition(ClipLevelCompleted,SpriteAlignment.Center);
 
         MovieClipUtils.NoMouse(ClipLevelCompleted.getChildByName("Stars") as MovieClip);
 
@@ -474,7 +473,7 @@ public class SwfLevelCompleted
 				Game.currentLevel*=4;
 				Game.currentLevel++;
 				Game.currentLevelType=Game.LevelType.Standard;
-				int Page=(Game.currentLevel-1) / 12;
+				int Page=(Game.currentLevel-1) / SwfLevelSelector.LEVELS_PER_PAGE;
                 if (!SwfCameraManager.LevelSelector.IsExtensionChapter)
                 {
                     SwfCameraManager.LevelSelector.ForcePage(Page);
@@ -582,36 +581,30 @@ public class SwfLevelCompleted
 		
 		if (_oldSaveS1 == 0)			
 		{
-			int t1 = PlayerPrefs.GetInt(LevelKey+"T1", 0);
-			t1++;
-			UnityEngine.PlayerPrefs.SetInt(LevelKey+"T1", t1);
+			PlayerPrefs.SetInt(LevelKey+"T1", PlayerPrefs.GetInt(LevelKey+"T1", 0) + 1);
 		}
 
 		if (_oldSaveS2 == 0)
 		{
-			int t2 = PlayerPrefs.GetInt(LevelKey+"T2", 0);
-			t2++;
-			UnityEngine.PlayerPrefs.SetInt(LevelKey+"T2", t2);
+			PlayerPrefs.SetInt(LevelKey+"T2", PlayerPrefs.GetInt(LevelKey+"T2", 0) + 1);
 		}
 
 		if (_oldSaveS3 == 0)
 		{
-			int t3 = PlayerPrefs.GetInt(LevelKey + "T3", 0);
-			t3++;
-			PlayerPrefs.SetInt(LevelKey + "T3", t3);
+			PlayerPrefs.SetInt(LevelKey + "T3", PlayerPrefs.GetInt(LevelKey + "T3", 0) + 1);
 		}
 		
         Dictionary<string, string> Dict = new Dictionary<string, string>();
 
 		// The total-try hit is sent once per level key; the TTSent flag is set right after the
 		// send so later completions skip it.
-		if (UnityEngine.PlayerPrefs.GetInt(LevelKey+"TTSent", 0) == 0)//hanya mengirim ketika baru kali pertama selesai, atau GPS nya belum terkirim
+		if (PlayerPrefs.GetInt(LevelKey+"TTSent", 0) == 0)//hanya mengirim ketika baru kali pertama selesai, atau GPS nya belum terkirim
 		{
         	int TTime = PlayerPrefs.GetInt(LevelKey + "TT", 0);
 			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "TotalTry", LevelKey, TTime);
 			Dict.Add("LevelKey", LevelKey);
 			Dict.Add("TotalTry", TTime.ToString());
-			UnityEngine.PlayerPrefs.SetInt(LevelKey+"TTSent", 1);
+			PlayerPrefs.SetInt(LevelKey+"TTSent", 1);
 		}
 		PlayerPrefs.Save();
 
@@ -903,10 +896,10 @@ public class SwfLevelCompleted
                 // Milestones come every 18 total coins: 0, 18, 36 and so on. The tracker moves up
                 // by only one per call, so a single big gain crosses at most one milestone. For
                 // example, with tracker 1 and a total of 40, only the 18 milestone is reported.
-                if ((CoinTracker) * 18 <= CoinTotal)
+                if (CoinTracker * 18 <= CoinTotal)
                 {
-                    GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_StarCollected", ((CoinTracker) * 18).ToString(), null, -1);
-                    FlurryAnalyticsManager.Instance().LogEvent("Gameplay_StarCollected", "TotalCoin", ((CoinTracker) * 18).ToString());
+                    GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_StarCollected", (CoinTracker * 18).ToString(), null, -1);
+                    FlurryAnalyticsManager.Instance().LogEvent("Gameplay_StarCollected", "TotalCoin", (CoinTracker * 18).ToString());
                     CoinTracker++;
                     PlayerPrefs.SetInt("CoinTracker", CoinTracker);
                 }
@@ -1306,7 +1299,7 @@ public class SwfLevelCompleted
                 coin.gotoAndPlay(2);
 
                 (coin.getChildByName("coins") as MovieClip).gotoAndPlay(1);
-                ((((coin.getChildByName("coins") as MovieClip).getChildAt(0) as MovieClip))).gotoAndPlay(1);
+                ((coin.getChildByName("coins") as MovieClip).getChildAt(0) as MovieClip).gotoAndPlay(1);
             }
         }
     }
@@ -1436,7 +1429,7 @@ public class SwfLevelCompleted
 	    if (!IsVisible)
 		    return;
 		
-	   MovieClipUtils.SetPosition(ClipCoinsCounter,UnityEngine.SpriteAlignment.TopRight);
+	   MovieClipUtils.SetPosition(ClipCoinsCounter,SpriteAlignment.TopRight);
 	   // The coins fly to 50 units left of the scaled screen's right edge and 30 down, which is
 	   // the coin counter's corner. Positions are divided by SCALE_Y to match that space.
 	   Vector2 HidePortal=new Vector2(MovieClipUtils.ScreenWidthScaled-50, 30);
@@ -1473,7 +1466,7 @@ public class SwfLevelCompleted
 				// so the Meta button is turned off again below the threshold.
 				if (current>=MetaBalance.GetLowestCost())
 				{
-                    if ((_Btn_Meta as MovieClip).currentFrame == 1)
+                    if (_Btn_Meta.currentFrame == 1)
                     {
                         _Btn_Meta.gotoAndStop(2);
                         (_Btn_Meta.getChildAt(0) as MovieClip).gotoAndPlay(1);
@@ -1541,7 +1534,7 @@ public class SwfLevelCompleted
 				
 				if (current>=MetaBalance.GetLowestCost())
 				{
-                    if ((_Btn_Meta as MovieClip).currentFrame == 1)
+                    if (_Btn_Meta.currentFrame == 1)
                     {
                         _Btn_Meta.gotoAndStop(2);
                         (_Btn_Meta.getChildAt(0) as MovieClip).gotoAndPlay(1);
@@ -1587,7 +1580,7 @@ public class SwfLevelCompleted
 
             if (current >= MetaBalance.GetLowestCost())
             {
-                if ((_Btn_Meta as MovieClip).currentFrame == 1)
+                if (_Btn_Meta.currentFrame == 1)
                 {
                     _Btn_Meta.gotoAndStop(2);
                     (_Btn_Meta.getChildAt(0) as MovieClip).gotoAndPlay(1);
