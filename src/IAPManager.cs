@@ -52,8 +52,8 @@ public class IAPManager : MonoBehaviour
 
     private void UpdateIAPData()
     {
-        GoogleIABManager.billingSupportedEvent += OnBillingSuported;
-        GoogleIABManager.billingNotSupportedEvent += OnBillingNotSuported;
+        GoogleIABManager.billingSupportedEvent += OnBillingSupported;
+        GoogleIABManager.billingNotSupportedEvent += OnBillingNotSupported;
 
         // Set key for in-app billing
         IAP.init(ANDROID_PUBLIC_KEY);
@@ -67,18 +67,18 @@ public class IAPManager : MonoBehaviour
         get { return mIsGameBuy; }
     }
 
-    private void OnBillingSuported()
+    private void OnBillingSupported()
     {
-        Debug.Log("IAPManager::OnBillingSuported");
-        ResquestProductData();
+        Debug.Log("IAPManager::OnBillingSupported");
+        RequestProductData();
     }
 
-    private void OnBillingNotSuported(string aError)
+    private void OnBillingNotSupported(string aError)
     {
-        Debug.Log("IAPManager::OnBillingNotSuported > WARNING billing not supported: " + aError);
+        Debug.Log("IAPManager::OnBillingNotSupported > WARNING billing not supported: " + aError);
     }
 
-    private void ResquestProductData()
+    private void RequestProductData()
     {
         string[] SKUs = new string[] 
 		{	"unlock_game_t1", "unlock_game_t2", "unlock_game_t3",

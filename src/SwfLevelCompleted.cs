@@ -105,41 +105,41 @@ public class SwfLevelCompleted
         rightStar.mouseEnabled = false;
         rightStar.mouseChildrenEnabled = false;
 
-        MovieClip name = midStar.getChildByName("Off") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
-        name = midStar.getChildByName("Gold") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
+        MovieClip star = midStar.getChildByName("Off") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
+        star = midStar.getChildByName("Gold") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
 
-        name = leftStar.getChildByName("Off") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
-        name = leftStar.getChildByName("Gold") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
+        star = leftStar.getChildByName("Off") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
+        star = leftStar.getChildByName("Gold") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
 
-        name = rightStar.getChildByName("Off") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
-        name = rightStar.getChildByName("Gold") as MovieClip;
-        name.addFrameScript(name.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
-        name.addFrameScript(name.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
+        star = rightStar.getChildByName("Off") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Failed"), new EventDispatcher.EventCallback(PlaySoundFailed));
+        star = rightStar.getChildByName("Gold") as MovieClip;
+        star.addFrameScript(star.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
+        star.addFrameScript(star.getFrameLabel("Success"), new EventDispatcher.EventCallback(PlaySoundSuccess));
 
 
-        name = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewLeftStar") as MovieClip;
-        name.mouseEnabled = false;
-        name.mouseChildrenEnabled = false;
-        name.addFrameScript(name.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
-        name.addFrameScript(name.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
-        name.addFrameScript(name.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLanSound));
-        name.addFrameScript(name.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
+        star = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewLeftStar") as MovieClip;
+        star.mouseEnabled = false;
+        star.mouseChildrenEnabled = false;
+        star.addFrameScript(star.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
+        star.addFrameScript(star.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
+        star.addFrameScript(star.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLandSound));
+        star.addFrameScript(star.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
 
         // userData is assigned while _Coin1 is still null, because _Coin1 is first set further
         // down. The same holds for _Coin2 and _Coin3.
-        name.userData = _Coin1;
-		name.addFrameScript(name.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
-        MovieClip coin = (name.getChildByName("coin") as MovieClip);
+        star.userData = _Coin1;
+		star.addFrameScript(star.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
+        MovieClip coin = (star.getChildByName("coin") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
 		_Coin1=(coin.getChildByName("coins") as MovieClip);
@@ -148,17 +148,17 @@ public class SwfLevelCompleted
         // the counter.
         _Coin1.addFrameScript(_Coin1.getFrameLabel("stop"), new EventDispatcher.EventCallback(StartCoinMovement));
 
-        name = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewMidStar") as MovieClip;
-        name.mouseEnabled = false;
-        name.mouseChildrenEnabled = false;
-        name.addFrameScript(name.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
-        name.addFrameScript(name.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
-        name.addFrameScript(name.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLanSound));
-        name.addFrameScript(name.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
+        star = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewMidStar") as MovieClip;
+        star.mouseEnabled = false;
+        star.mouseChildrenEnabled = false;
+        star.addFrameScript(star.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
+        star.addFrameScript(star.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
+        star.addFrameScript(star.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLandSound));
+        star.addFrameScript(star.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
 
-        name.userData = _Coin2;
-		name.addFrameScript(name.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
-        coin = (name.getChildByName("coin") as MovieClip);
+        star.userData = _Coin2;
+		star.addFrameScript(star.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
+        coin = (star.getChildByName("coin") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2 = (coin.getChildByName("coins") as MovieClip);
@@ -167,7 +167,7 @@ public class SwfLevelCompleted
 
         // coins bonus levels
             //coin bonus 1
-        coin = (name.getChildByName("coin2B1") as MovieClip);
+        coin = (star.getChildByName("coin2B1") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B1 = (coin.getChildByName("coins") as MovieClip);
@@ -176,52 +176,52 @@ public class SwfLevelCompleted
         // moves all six bonus coins together.
         _Coin2B1.addFrameScript(_Coin2B1.getFrameLabel("stop"), new EventDispatcher.EventCallback(StartCoinMovement));
             //coin bonus 2
-        coin = (name.getChildByName("coin2B2") as MovieClip);
+        coin = (star.getChildByName("coin2B2") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B2 = (coin.getChildByName("coins") as MovieClip);
         _Coin2B2.gotoAndStop(1);
         _Coin2B2.addFrameScript(_Coin2B2.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
             //coin bonus 3
-        coin = (name.getChildByName("coin2B3") as MovieClip);
+        coin = (star.getChildByName("coin2B3") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B3 = (coin.getChildByName("coins") as MovieClip);
         _Coin2B3.gotoAndStop(1);
         _Coin2B3.addFrameScript(_Coin2B3.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
             //coin bonus 4
-        coin = (name.getChildByName("coin2B4") as MovieClip);
+        coin = (star.getChildByName("coin2B4") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B4 = (coin.getChildByName("coins") as MovieClip);
         _Coin2B4.gotoAndStop(1);
         _Coin2B4.addFrameScript(_Coin2B4.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
             //coin bonus 5
-        coin = (name.getChildByName("coin2B5") as MovieClip);
+        coin = (star.getChildByName("coin2B5") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B5 = (coin.getChildByName("coins") as MovieClip);
         _Coin2B5.gotoAndStop(1);
         _Coin2B5.addFrameScript(_Coin2B5.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
             //coin bonus 6
-        coin = (name.getChildByName("coin2B6") as MovieClip);
+        coin = (star.getChildByName("coin2B6") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin2B6 = (coin.getChildByName("coins") as MovieClip);
         _Coin2B6.gotoAndStop(1);
         _Coin2B6.addFrameScript(_Coin2B6.getFrameLabel("stop"), new EventDispatcher.EventCallback(Stop));
 
-        name = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewRightStar") as MovieClip;
-        name.mouseEnabled = false;
-        name.mouseChildrenEnabled = false;
-        name.addFrameScript(name.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
-        name.addFrameScript(name.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
-        name.addFrameScript(name.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLanSound));
-        name.addFrameScript(name.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
+        star = (ClipLevelCompleted.getChildByName("Stars") as MovieClip).getChildByName("NewRightStar") as MovieClip;
+        star.mouseEnabled = false;
+        star.mouseChildrenEnabled = false;
+        star.addFrameScript(star.getFrameLabel("CoinPop"), new EventDispatcher.EventCallback(CoinPop));
+        star.addFrameScript(star.getFrameLabel("PushTop"), new EventDispatcher.EventCallback(PushTop));
+        star.addFrameScript(star.getFrameLabel("Sound_Contact"), new EventDispatcher.EventCallback(StarLandSound));
+        star.addFrameScript(star.getFrameLabel("CurrencyPop"), new EventDispatcher.EventCallback(CurrencyPopSound));
 
-        name.userData = _Coin3;
-		name.addFrameScript(name.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
-        coin = (name.getChildByName("coin") as MovieClip);
+        star.userData = _Coin3;
+		star.addFrameScript(star.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
+        coin = (star.getChildByName("coin") as MovieClip);
         coin.gotoAndStop(1);
         coin.addFrameScript(coin.getFrameLabel("Stop"), new EventDispatcher.EventCallback(Stop));
         _Coin3 = (coin.getChildByName("coins") as MovieClip);
@@ -241,8 +241,8 @@ public class SwfLevelCompleted
         MovieClip meta = (_Btn_Meta.getChildAt(0) as MovieClip);
         meta.addFrameScript(meta.getFrameLabel("stop"), new EventDispatcher.EventCallback(MetaIntroEnded));
         _Btn_Meta.gotoAndStop(1);
-        MovieClip meta1 = (meta.getChildByName("Meta") as MovieClip);
-        meta1.addFrameScript(meta1.getFrameLabel("Up"), new EventDispatcher.EventCallback(Stop));
+        MovieClip metaButton = (meta.getChildByName("Meta") as MovieClip);
+        metaButton.addFrameScript(metaButton.getFrameLabel("Up"), new EventDispatcher.EventCallback(Stop));
 
 		_Btn_Levels=(ClipLevelCompleted.getChildByName("Buttons").getChildByName("Levels") as MovieClip);
 		_Btn_Levels.addEventListener(MouseEvent.MOUSE_DOWN, new EventDispatcher.EventCallback(OnButtonDown));
@@ -283,8 +283,8 @@ public class SwfLevelCompleted
 		
 		if (clip==_Btn_Meta)
 		{
-            MovieClip clip2 = ((clip.getChildAt(0) as MovieClip).getChildByName("Meta") as MovieClip);
-            clip2.gotoAndPlay("Selected");
+            MovieClip metaButton = ((clip.getChildAt(0) as MovieClip).getChildByName("Meta") as MovieClip);
+            metaButton.gotoAndPlay("Selected");
 		}
 		else
 		{
@@ -594,16 +594,16 @@ public class SwfLevelCompleted
 			PlayerPrefs.SetInt(LevelKey + "T3", PlayerPrefs.GetInt(LevelKey + "T3", 0) + 1);
 		}
 		
-        Dictionary<string, string> Dict = new Dictionary<string, string>();
+        Dictionary<string, string> LevelCompleteParams = new Dictionary<string, string>();
 
 		// The total-try hit is sent once per level key; the TTSent flag is set right after the
 		// send so later completions skip it.
 		if (PlayerPrefs.GetInt(LevelKey+"TTSent", 0) == 0)//hanya mengirim ketika baru kali pertama selesai, atau GPS nya belum terkirim
 		{
-        	int TTime = PlayerPrefs.GetInt(LevelKey + "TT", 0);
-			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "TotalTry", LevelKey, TTime);
-			Dict.Add("LevelKey", LevelKey);
-			Dict.Add("TotalTry", TTime.ToString());
+        	int TotalTry = PlayerPrefs.GetInt(LevelKey + "TT", 0);
+			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "TotalTry", LevelKey, TotalTry);
+			LevelCompleteParams.Add("LevelKey", LevelKey);
+			LevelCompleteParams.Add("TotalTry", TotalTry.ToString());
 			PlayerPrefs.SetInt(LevelKey+"TTSent", 1);
 		}
 		PlayerPrefs.Save();
@@ -616,32 +616,32 @@ public class SwfLevelCompleted
         {
 			GPS = PlayerPrefs.GetInt(LevelKey + "T1", 0);
 			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "Got_SB", LevelKey, GPS);
-            Dict.Add("Got_SB", GPS.ToString());
+            LevelCompleteParams.Add("Got_SB", GPS.ToString());
         }
         
         if (CollectableScoreUpgrade == 1)
         {
 			GPS = PlayerPrefs.GetInt(LevelKey + "T1", 0);
 			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "Got_S1", LevelKey, GPS);
-            Dict.Add("Got_S1", GPS.ToString());
+            LevelCompleteParams.Add("Got_S1", GPS.ToString());
         }
 
         if (MoveScoreUpgrade == 1)
         {
 			GPS = PlayerPrefs.GetInt(LevelKey + "T2", 0);
 			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "Got_S2", LevelKey, GPS);
-            Dict.Add("Got_S2", GPS.ToString());
+            LevelCompleteParams.Add("Got_S2", GPS.ToString());
         }
 
         if (TimeScoreUpgrade == 1)
         {
 			GPS = PlayerPrefs.GetInt(LevelKey + "T3", 0);
 			GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelComplete", "Got_S3", LevelKey, GPS);
-            Dict.Add("Got_S3", GPS.ToString());
+            LevelCompleteParams.Add("Got_S3", GPS.ToString());
         }
 
          
-        FlurryAnalyticsManager.Instance().LogEvent("Gameplay_LevelComplete", Dict);
+        FlurryAnalyticsManager.Instance().LogEvent("Gameplay_LevelComplete", LevelCompleteParams);
 
         // Result is one digit per objective, 1 for gold and 0 otherwise. A standard level gives
         // three digits in people, move, time order, for example "101"; a bonus level gives a
@@ -673,13 +673,13 @@ public class SwfLevelCompleted
                 ResultParameter += "0";
         }
 
-        Dictionary<string, string> Dict2 = new Dictionary<string, string>();
+        Dictionary<string, string> LevelWinParams = new Dictionary<string, string>();
 
-        Dict2.Add("LevelKey", LevelKey);
-        Dict2.Add("Result", ResultParameter);
-        Dict2.Add("Time", ((int)SwfCameraManager.InGame.TimeElapsed).ToString());
+        LevelWinParams.Add("LevelKey", LevelKey);
+        LevelWinParams.Add("Result", ResultParameter);
+        LevelWinParams.Add("Time", ((int)SwfCameraManager.InGame.TimeElapsed).ToString());
 		
-		FlurryAnalyticsManager.Instance().LogEvent("Gameplay_LevelWin", Dict2);
+		FlurryAnalyticsManager.Instance().LogEvent("Gameplay_LevelWin", LevelWinParams);
 		GoogleUniversalAnalytics.Instance.sendEventHit("Gameplay_LevelWin", LevelKey, ResultParameter, (int)SwfCameraManager.InGame.TimeElapsed);
 
     }
@@ -761,30 +761,30 @@ public class SwfLevelCompleted
 		_oldSaveS3 = PlayerPrefs.GetInt(LevelVariable + "S3", 0);
 		
 		//update orphan number
-		int p = 0;
-		int bo = PlayerPrefs.GetInt(LevelVariable + "_Orphan1", 0);
-		if (bo == 0 && SwfCameraManager.InGame.BronzeOrphanPicked)
+		int newPeopleSaved = 0;
+		int bronzeSaved = PlayerPrefs.GetInt(LevelVariable + "_Orphan1", 0);
+		if (bronzeSaved == 0 && SwfCameraManager.InGame.BronzeOrphanPicked)
 		{
-			p++;
+			newPeopleSaved++;
 		}
 		
-		int so = PlayerPrefs.GetInt(LevelVariable + "_Orphan2", 0);
-		if (so == 0 && SwfCameraManager.InGame.SilverOrphanPicked)
+		int silverSaved = PlayerPrefs.GetInt(LevelVariable + "_Orphan2", 0);
+		if (silverSaved == 0 && SwfCameraManager.InGame.SilverOrphanPicked)
 		{
-			p++;
+			newPeopleSaved++;
 		}
 		
-		int go = PlayerPrefs.GetInt(LevelVariable + "_Orphan3", 0);
-		if (go == 0 && SwfCameraManager.InGame.GoldOrphanPicked)
+		int goldSaved = PlayerPrefs.GetInt(LevelVariable + "_Orphan3", 0);
+		if (goldSaved == 0 && SwfCameraManager.InGame.GoldOrphanPicked)
 		{
-			p++;
+			newPeopleSaved++;
 		}
 		
 		//rebuild the people saved data for the first time only
-        if (p>0)
+        if (newPeopleSaved>0)
 		{
 			int oldPeopleSaved=PlayerPrefs.GetInt("PeopleSaved",0);
-			oldPeopleSaved+=p;
+			oldPeopleSaved+=newPeopleSaved;
 			PlayerPrefs.SetInt("PeopleSaved",oldPeopleSaved);
 			PlayerPrefs.Save();
 		}
@@ -817,52 +817,52 @@ public class SwfLevelCompleted
         int CoinRemaining = 0;
         if (Game.currentLevelType != Game.LevelType.Bonus)
         {
-            Game.ObjectiveIconStatus _Success_Item = SwfCameraManager.InGame.GetPeopleResult();
-            Game.ObjectiveIconStatus _Success_CollectTime = SwfCameraManager.InGame.GetMoveResult();
-            Game.ObjectiveIconStatus _Success_FinishIn = SwfCameraManager.InGame.GetTimeResult();
+            Game.ObjectiveIconStatus PeopleResult = SwfCameraManager.InGame.GetPeopleResult();
+            Game.ObjectiveIconStatus MoveResult = SwfCameraManager.InGame.GetMoveResult();
+            Game.ObjectiveIconStatus TimeResult = SwfCameraManager.InGame.GetTimeResult();
 
-            int GetScoor=0;
-            switch (_Success_Item)
+            int Score=0;
+            switch (PeopleResult)
             {
-                case Game.ObjectiveIconStatus.Off: GetScoor = 0;
+                case Game.ObjectiveIconStatus.Off: Score = 0;
                     break;
 
-                case Game.ObjectiveIconStatus.Gold: GetScoor = 1;
+                case Game.ObjectiveIconStatus.Gold: Score = 1;
                     break;
             } 
             // Stars only go up. A worse run keeps the saved value and leaves the upgrade at 0, so
             // each objective pays out one coin at most once per level.
-            if (GetScoor > _oldSaveS1)
+            if (Score > _oldSaveS1)
             {
-                PlayerPrefs.SetInt(LevelVariable + "S1", GetScoor);
-                CollectableScoreUpgrade = GetScoor - _oldSaveS1;
+                PlayerPrefs.SetInt(LevelVariable + "S1", Score);
+                CollectableScoreUpgrade = Score - _oldSaveS1;
             }
 
-            switch (_Success_CollectTime)
+            switch (MoveResult)
             {
-                case Game.ObjectiveIconStatus.Off: GetScoor = 0;
+                case Game.ObjectiveIconStatus.Off: Score = 0;
                     break;
 
-                case Game.ObjectiveIconStatus.Gold: GetScoor = 1;
+                case Game.ObjectiveIconStatus.Gold: Score = 1;
                     break;
             } 
-            if (GetScoor > _oldSaveS2)
+            if (Score > _oldSaveS2)
             {
-                PlayerPrefs.SetInt(LevelVariable + "S2", GetScoor);
-                MoveScoreUpgrade = GetScoor - _oldSaveS2;
+                PlayerPrefs.SetInt(LevelVariable + "S2", Score);
+                MoveScoreUpgrade = Score - _oldSaveS2;
             }
-            switch (_Success_FinishIn)
+            switch (TimeResult)
             {
-                case Game.ObjectiveIconStatus.Off: GetScoor = 0;
+                case Game.ObjectiveIconStatus.Off: Score = 0;
                     break;
 
-                case Game.ObjectiveIconStatus.Gold: GetScoor = 1;
+                case Game.ObjectiveIconStatus.Gold: Score = 1;
                     break;
             } 
-            if (GetScoor > _oldSaveS3)
+            if (Score > _oldSaveS3)
             {
-                TimeScoreUpgrade = GetScoor - _oldSaveS3;
-                PlayerPrefs.SetInt(LevelVariable + "S3", GetScoor);
+                TimeScoreUpgrade = Score - _oldSaveS3;
+                PlayerPrefs.SetInt(LevelVariable + "S3", Score);
             }
 
             // On Intro levels all three upgrades are forced to 1, so the player always gets three
@@ -909,27 +909,27 @@ public class SwfLevelCompleted
         {
 
 
-            Game.ObjectiveIconStatus _Success_Item = SwfCameraManager.InGame.GetBonusResult();
-            int BonusScoor = 0;
-            switch (_Success_Item)
+            Game.ObjectiveIconStatus BonusResult = SwfCameraManager.InGame.GetBonusResult();
+            int BonusScore = 0;
+            switch (BonusResult)
             {
-                case Game.ObjectiveIconStatus.Off: BonusScoor = 0;
+                case Game.ObjectiveIconStatus.Off: BonusScore = 0;
                     break;
 
-                case Game.ObjectiveIconStatus.Gold: BonusScoor = 1;
+                case Game.ObjectiveIconStatus.Gold: BonusScore = 1;
 					SwfCameraManager.LevelSelector.TryPromptRating(); //check for rating
                     break;
             }
 
             // A bonus level saves the same value into all three star slots. A first gold pays 1 *
             // 6 = 6 coins, which matches the six bonus coin clips animated in Update.
-            if (BonusScoor > _oldSaveS1)
+            if (BonusScore > _oldSaveS1)
             {
 
-                PlayerPrefs.SetInt(LevelVariable + "S1", BonusScoor);
-                PlayerPrefs.SetInt(LevelVariable + "S2", BonusScoor);
-                PlayerPrefs.SetInt(LevelVariable + "S3", BonusScoor);
-                BonusScoreUpgrade = BonusScoor - _oldSaveS1;
+                PlayerPrefs.SetInt(LevelVariable + "S1", BonusScore);
+                PlayerPrefs.SetInt(LevelVariable + "S2", BonusScore);
+                PlayerPrefs.SetInt(LevelVariable + "S3", BonusScore);
+                BonusScoreUpgrade = BonusScore - _oldSaveS1;
             }
 
 
@@ -945,27 +945,27 @@ public class SwfLevelCompleted
             }
         }
 
-        string levelKey = Game.currentLevel.ToString();
-        string LevelVariable2 = "Level" + levelKey + "_";
+        string nextLevelKey = Game.currentLevel.ToString();
+        string NextLevelVariable = "Level" + nextLevelKey + "_";
 
         // Unlocks the level that is now current, but never lowers a status that is already 1 or 2.
-        int oldStatus = PlayerPrefs.GetInt(LevelVariable2 + "Status", 0);
+        int oldStatus = PlayerPrefs.GetInt(NextLevelVariable + "Status", 0);
 
 
 		
 		if (oldStatus < 1)
 		{
-			PlayerPrefs.SetInt(LevelVariable2 + "Status", 1);
+			PlayerPrefs.SetInt(NextLevelVariable + "Status", 1);
 		} 
 		
         // Reaching a multiple of 4 also unlocks the bonus level n/4 - 1. For example, reaching
         // level 8 unlocks "Level1B_".
         if (Game.currentLevel % 4 == 0)
         {
-            string levelKey2 = (Game.currentLevel / 4-1).ToString();
-            levelKey2 += "B";
-            string LevelVariable3 = "Level" + levelKey2 + "_";
-            PlayerPrefs.SetInt(LevelVariable3 + "Status", 1);
+            string bonusLevelKey = (Game.currentLevel / 4-1).ToString();
+            bonusLevelKey += "B";
+            string BonusLevelVariable = "Level" + bonusLevelKey + "_";
+            PlayerPrefs.SetInt(BonusLevelVariable + "Status", 1);
         }
 
         // The outro is started from here only the first time level 60 is completed; the playedLast
@@ -1048,9 +1048,9 @@ public class SwfLevelCompleted
         MovieClip star1 = ClipLevelCompleted.getChildByName("Stars").getChildByName("LeftStar") as MovieClip;
         MovieClip star2 = ClipLevelCompleted.getChildByName("Stars").getChildByName("MidStar") as MovieClip;
         MovieClip star3 = ClipLevelCompleted.getChildByName("Stars").getChildByName("RightStar") as MovieClip;
-        MovieClip star4 = ClipLevelCompleted.getChildByName("Stars").getChildByName("Bande1") as MovieClip;
-        MovieClip star5 = ClipLevelCompleted.getChildByName("Stars").getChildByName("Bande3") as MovieClip;
-        MovieClip star6 = ClipLevelCompleted.getChildByName("Stars").getChildByName("IconMove") as MovieClip;
+        MovieClip band1 = ClipLevelCompleted.getChildByName("Stars").getChildByName("Bande1") as MovieClip;
+        MovieClip band3 = ClipLevelCompleted.getChildByName("Stars").getChildByName("Bande3") as MovieClip;
+        MovieClip iconMove = ClipLevelCompleted.getChildByName("Stars").getChildByName("IconMove") as MovieClip;
 
         if (Game.currentLevelType == Game.LevelType.Bonus)
         {
@@ -1058,9 +1058,9 @@ public class SwfLevelCompleted
             star1.gotoAndStop(1);
             star3.visible = false;
             star3.gotoAndStop(1);
-            star4.visible = false;
-            star5.visible = false;
-            star6.gotoAndStop(2);
+            band1.visible = false;
+            band3.visible = false;
+            iconMove.gotoAndStop(2);
             switch (_oldSaveS1)
             {
                 case 0:
@@ -1108,9 +1108,9 @@ public class SwfLevelCompleted
         {
             star1.visible = true;
             star3.visible = true;
-            star4.visible = true;
-            star5.visible = true;
-            star6.gotoAndStop(1);
+            band1.visible = true;
+            band3.visible = true;
+            iconMove.gotoAndStop(1);
 
             switch (_oldSaveS1)
             {
@@ -1240,7 +1240,7 @@ public class SwfLevelCompleted
         SwfCameraManager.Instance.PlaySound("Complete_PreviousSuccess");
     }
 
-    private void StarLanSound(CEvent evt)
+    private void StarLandSound(CEvent evt)
     {
         SwfCameraManager.Instance.PlaySound("Complete_StarLand");
     }
@@ -1343,8 +1343,8 @@ public class SwfLevelCompleted
         parent.playAll();
         parent.gotoAndStop(3);
         MovieClip meta = (_Btn_Meta.getChildAt(0) as MovieClip);
-        MovieClip meta1 = (meta.getChildByName("Meta") as MovieClip);
-        meta1.gotoAndStop("Up");
+        MovieClip metaButton = (meta.getChildByName("Meta") as MovieClip);
+        metaButton.gotoAndStop("Up");
     }
 
     /// <summary>
